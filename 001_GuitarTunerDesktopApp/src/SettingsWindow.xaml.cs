@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GuitarTunerDesktop.Audio;
 using GuitarTunerDesktop.Feedback;
+using SpeechMode = GuitarTunerDesktop.Feedback.SpeechMode;
 
 namespace GuitarTunerDesktop.App;
 

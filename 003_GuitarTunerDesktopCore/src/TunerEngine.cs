@@ -81,10 +81,10 @@ public sealed class TunerEngine
             ? TuningDirection.InTune
             : reading.Cents > 0 ? TuningDirection.Sharp : TuningDirection.Flat;
 
-        // An unsettled note reports Verifying even when its pitch is in tune.
+        // An unsettled note reports Unstable even when its pitch is in tune.
         var state = !stable.IsSettled
-            ? TunerState.Verifying
-            : inTune ? TunerState.InTune : TunerState.OutOfTune;
+            ? TunerState.Unstable
+            : inTune ? TunerState.Locked : TunerState.Listening;
 
         return new TunerSnapshot(
             state,
@@ -110,8 +110,8 @@ public sealed class TunerEngine
             : cents > 0 ? TuningDirection.Sharp : TuningDirection.Flat;
 
         var state = !isSettled
-            ? TunerState.Verifying
-            : inTune ? TunerState.InTune : TunerState.OutOfTune;
+            ? TunerState.Unstable
+            : inTune ? TunerState.Locked : TunerState.Listening;
 
         // The snapshot names the target note, not the detected one.
         var (letter, octave) = NoteMapper.NoteComponentsForMidi(targetMidi);

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 
 namespace GuitarTunerDesktop.Core;
 
-/// <summary>One tunable position (string/course/position), top-down — "1".."N" is the display label.</summary>
-public sealed record TuningTarget(string Label, int TargetMidi);
-
 /// <summary>
 /// Targets are ordered lowest string first, so index 0 carries the highest label number; the string
 /// "1" label sits at the end.

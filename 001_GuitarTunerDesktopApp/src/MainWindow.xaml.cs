@@ -270,14 +270,14 @@ public partial class MainWindow : Window, IAnnouncer
     // short hold. Called from Render for each snapshot.
     private void HandleAutoAdvance(TunerSnapshot snapshot)
     {
-        if (!_guidedMode || _advanceBehavior == AdvanceBehavior.Off)
+        if (!_guidedMode || _advanceBehavior == AdvanceBehavior.Manual)
         {
             return;
         }
 
-        // Any reading that is not InTune ends the lock episode. This clears the hold timer and any
+        // Any reading that is not Locked ends the lock episode. This clears the hold timer and any
         // pending Enter confirmation, so the next lock starts fresh.
-        if (snapshot.State != TunerState.InTune)
+        if (snapshot.State != TunerState.Locked)
         {
             _lockHeldSince = null;
             _awaitingConfirm = false;
@@ -514,7 +514,7 @@ public partial class MainWindow : Window, IAnnouncer
 
             // The engine is built only after Start succeeds. If Start throws, _engine and _input
             // stay null from StopInput, and OnFrameAvailable ignores any stray frames.
-            _engine = new TunerEngine(input.SampleRate, 440, noteSmoothingWindow: 3)
+            _engine = new TunerEngine(input.SampleRate, 440, requiredStableFrames: 3)
             {
                 ReferenceA4 = _settings.ReferenceA4,
                 SignalThreshold = _settings.InputThreshold,
@@ -618,33 +618,16 @@ public partial class MainWindow : Window, IAnnouncer
         else
         {
             NoteText.Text = snapshot.NoteName;
-            CentsText.Text = DescribeOffset(snapshot);
+            CentsText.Text = FeedbackController.DescribeOffset(snapshot);
             StatusText.Text = $"{snapshot.NoteName} — {CentsText.Text}";
         }
     }
 
-    private static string DescribeOffset(TunerSnapshot snapshot)
-    {
-        if (snapshot.Direction == TuningDirection.InTune)
-        {
-            return "In tune";
-        }
-
-        var direction = snapshot.Direction == TuningDirection.Sharp ? "sharp" : "flat";
-        var magnitude = Math.Abs(snapshot.Cents);
-        if (magnitude > 50)
-        {
-            return $"Very {direction}";
-        }
-
-        return $"{(int)Math.Round(magnitude)} cents {direction}";
-    }
-
     private static string StatusForSilentState(TunerState state) => state switch
     {
-        TunerState.Silent => "Play a note",
-        TunerState.BelowThreshold => "Too quiet — play louder or lower the threshold",
-        TunerState.Invalid => "Listening…",
+        TunerState.Idle => "Play a note",
+        TunerState.WeakSignal => "Too quiet — play louder or lower the threshold",
+        TunerState.NoPitch => "Listening…",
         _ => "Listening…"
     };
 

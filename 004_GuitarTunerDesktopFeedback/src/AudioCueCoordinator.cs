@@ -66,10 +66,9 @@ public sealed class AudioCueCoordinator : ISampleProvider, IDisposable
 
     public void Chime()
     {
+        StopBeeps();
         lock (_gate)
         {
-            _beepHz = 0;
-            _beepPosition = 0;
             _chimePosition = 0;
         }
 
@@ -93,10 +92,9 @@ public sealed class AudioCueCoordinator : ISampleProvider, IDisposable
     /// </summary>
     public void Quiet()
     {
+        StopBeeps();
         lock (_gate)
         {
-            _beepHz = 0;
-            _beepPosition = 0;
             _chimePosition = _chimeLength;
         }
     }

@@ -82,7 +82,7 @@ public sealed class FeedbackController : IDisposable
     {
         // Only a settled reading is spoken: Unstable is still being verified, and the states below
         // it carry no note.
-        if (snapshot.State is not (TunerState.Listening or TunerState.Locked) || snapshot.NoteName is null)
+        if (snapshot.State is not (TunerState.Listening or TunerState.Locked))
         {
             return;
         }

@@ -43,13 +43,13 @@ public sealed class WasapiCapture : IDisposable
         try
         {
             using var reader = new WaveFileReader(_path);
-            var chunk = AudioEndpoints.ChunkBytes(WaveFormat);
+            // One buffer serves every chunk: the handler copies what it needs before returning.
+            var buffer = new byte[AudioEndpoints.ChunkBytes(WaveFormat)];
             var clock = Stopwatch.StartNew();
             long sent = 0;
             while (_recording)
             {
-                var buffer = new byte[chunk];
-                var read = reader.Read(buffer, 0, chunk);
+                var read = reader.Read(buffer, 0, buffer.Length);
                 if (read == 0)
                 {
                     break;

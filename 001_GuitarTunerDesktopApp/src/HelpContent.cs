@@ -60,30 +60,30 @@ public static class HelpContent
     /// </summary>
     private const string FeedbackBody =
         "Centsability shows your tuning three ways: on screen, by speech, and by audio cues. The on-screen display is always there — a large, high-contrast reading of the note name and how many cents off you are, in your chosen theme. Speech and audio " +
-        "cues you turn on however you like under Settings, on the Accessibility tab, in Feedback preference: speech and audio cues, speech only, audio cues only, or none.\n\n" +
+        "cues you turn on however you like under Settings, on the Feedback tab: speech and audio cues, speech only, audio cues only, or none.\n\n" +
         "Speech announces the note and how far off you are. Audio cues are a pattern of beeps — lower beeps mean flat, higher beeps mean sharp, they speed up as you close in, and a chime marks in tune — so you can tune with no speech at all. Many players keep both on and tune by the cues, using the spoken note as confirmation.\n\n" +
-        "Speech mode sets the cadence. Continuous speaks as you play; Talking Tuner stays quiet while you play and speaks the note just after you stop, which helps when the instrument is loud. The announcement interval controls how often it speaks while you hold a note, from quick updates to a calmer pace.";
+        "Speech style sets the cadence. Announce continuously speaks as you play; Announce only changes speaks a settled reading when its note, or whether you're flat, sharp, or in tune, differs from what it last said. The announcement interval controls how often it speaks while you hold a note, from quick updates to a calmer pace.";
 
     /// <summary>
     /// The listed reference pitches must match the quick-choice buttons in Settings.
     /// </summary>
     private const string PitchToleranceBody =
         "Two settings decide what \"in tune\" means and where the notes sit; both are in Settings.\n\n" +
-        "Reference pitch, on the Tuner tab, sets the A4 the whole app tunes to — 440 hertz by default, with one-press choices for 415, 432, 440, 442, and 444 hertz. Change it and every note shifts with it.\n\n" +
-        "In-tune tolerance, on the Accessibility tab, is how close you have to be, in cents, before it calls you in tune. A wider tolerance is more forgiving; a narrow one is stricter. Set it to match your ear and your instrument.";
+        "Reference pitch, on the Tuning tab, sets the A4 the whole app tunes to — 440 hertz by default, with one-press choices for 432, 435, 440, 442, and 444 hertz. Change it and every note shifts with it.\n\n" +
+        "In-tune tolerance, on the Tuning tab, is how close you have to be, in cents, before it calls you in tune. A wider tolerance is more forgiving; a narrow one is stricter. Set it to match your ear and your instrument.";
 
     /// <summary>
     /// Advice to move "more negative" assumes the slider shows dBFS values at or below zero.
     /// </summary>
     private const string SoundInputBody =
-        "Input device, in Settings on the Tuner tab, picks which microphone or interface Centsability listens to. By default it follows your Windows default recording device; choose a specific one here if you'd rather.\n\n" +
+        "Input device, in Settings on the Tuning tab, picks which microphone or interface Centsability listens to. By default it follows your Windows default recording device; choose a specific one here if you'd rather.\n\n" +
         "The input threshold slider is on the main screen, measured in decibels. It sets how strong a sound has to be before the tuner reacts, so background noise doesn't set it off. If you keep hearing " +
         "\"too quiet,\" move it toward more negative values or raise your input level; if it reacts to noise when you're not playing, move it the other way.";
 
     private const string AccessibilityBody =
         "Centsability is a fully accessible tuner. Accessibility isn't a mode you switch on, it's how the whole app works. It works with screen readers — NVDA, JAWS, and Narrator — and every control is reachable from the keyboard and properly " +
         "labeled: Tab moves between controls, arrow keys move within them, and every slider speaks its value and unit as you change it, so you're never lost.\n\n" +
-        "For low vision there are four high-contrast themes — black on white, white on black, blue on yellow, and yellow on black — and an adjustable text size. Both are on the Accessibility tab and apply instantly.\n\n" +
+        "For low vision there are four high-contrast themes — black on white, white on black, blue on yellow, and yellow on black — and an adjustable text size. Both are on the Display tab and apply instantly.\n\n" +
         "How you hear your tuning — speech, audio cues, or both — is covered under Speech and audio cues. Nothing here depends on seeing the screen.";
 
     /// <summary>

@@ -19,20 +19,31 @@ internal static class AudioEndpoints
             : Path.Combine(Path.GetTempPath(), "GuitarTunerAudio");
 
     /// <summary>
-    /// About 10 ms of whole frames, the size of each chunk that is captured or played.
+    /// Moves audio at real time, in chunks of about 10 ms of whole frames, until it is told to stop
+    /// or the source runs dry. One buffer serves every chunk: the sink copies what it needs.
     /// </summary>
-    public static int ChunkBytes(WaveFormat format) =>
-        Math.Max(1, format.AverageBytesPerSecond / 100 / format.BlockAlign) * format.BlockAlign;
-
-    /// <summary>
-    /// Waits until the bytes handled so far have had time to sound, so that audio moves at real time.
-    /// </summary>
-    public static void Pace(Stopwatch clock, long bytes, WaveFormat format)
+    public static void Pump(
+        WaveFormat format, Func<bool> running, Func<byte[], int, int, int> read, Action<byte[], int> write)
     {
-        var due = TimeSpan.FromSeconds((double)bytes / format.AverageBytesPerSecond) - clock.Elapsed;
-        if (due > TimeSpan.Zero)
+        var buffer = new byte[Math.Max(1, format.AverageBytesPerSecond / 100 / format.BlockAlign) * format.BlockAlign];
+        var clock = Stopwatch.StartNew();
+        long moved = 0;
+        while (running())
         {
-            Thread.Sleep(due);
+            var count = read(buffer, 0, buffer.Length);
+            if (count == 0)
+            {
+                break;
+            }
+
+            write(buffer, count);
+            moved += count;
+            // Wait until what has been moved so far has had time to sound.
+            var due = TimeSpan.FromSeconds((double)moved / format.AverageBytesPerSecond) - clock.Elapsed;
+            if (due > TimeSpan.Zero)
+            {
+                Thread.Sleep(due);
+            }
         }
     }
 }

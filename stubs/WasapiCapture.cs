@@ -1,6 +1,5 @@
 // Stand-in for Windows audio endpoints off Windows: capture plays back the endpoint's WAV file.
 using System;
-using System.Diagnostics;
 using System.Threading;
 using NAudio.Wave;
 
@@ -43,22 +42,8 @@ public sealed class WasapiCapture : IDisposable
         try
         {
             using var reader = new WaveFileReader(_path);
-            // One buffer serves every chunk: the handler copies what it needs before returning.
-            var buffer = new byte[AudioEndpoints.ChunkBytes(WaveFormat)];
-            var clock = Stopwatch.StartNew();
-            long sent = 0;
-            while (_recording)
-            {
-                var read = reader.Read(buffer, 0, buffer.Length);
-                if (read == 0)
-                {
-                    break;
-                }
-
-                DataAvailable?.Invoke(this, new WaveInEventArgs(buffer, read));
-                sent += read;
-                AudioEndpoints.Pace(clock, sent, WaveFormat);
-            }
+            AudioEndpoints.Pump(WaveFormat, () => _recording, reader.Read,
+                (buffer, count) => DataAvailable?.Invoke(this, new WaveInEventArgs(buffer, count)));
         }
         catch (Exception)
         {

@@ -1,7 +1,6 @@
 // Stand-in for Windows audio endpoints off Windows: the default output device is a WAV file in the
 // endpoints folder's render/ subfolder.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using NAudio.CoreAudioApi;
@@ -35,20 +34,7 @@ public sealed class WasapiOut : IDisposable
         var folder = Directory.CreateDirectory(Path.Combine(AudioEndpoints.Folder, "render"));
         using var writer = new WaveFileWriter(
             Path.Combine(folder.FullName, $"{DateTime.Now:yyyyMMdd-HHmmss-fff}.wav"), source.WaveFormat);
-        var buffer = new byte[AudioEndpoints.ChunkBytes(source.WaveFormat)];
-        var clock = Stopwatch.StartNew();
-        long played = 0;
-        while (_playing)
-        {
-            var read = source.Read(buffer, 0, buffer.Length);
-            if (read == 0)
-            {
-                break;
-            }
-
-            writer.Write(buffer, 0, read);
-            played += read;
-            AudioEndpoints.Pace(clock, played, source.WaveFormat);
-        }
+        AudioEndpoints.Pump(
+            source.WaveFormat, () => _playing, source.Read, (buffer, count) => writer.Write(buffer, 0, count));
     }
 }

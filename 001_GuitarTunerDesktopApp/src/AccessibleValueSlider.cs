@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Automation;
@@ -79,10 +80,14 @@ internal sealed class AccessibleValueSliderPeer : SliderAutomationPeer, IValuePr
 
     public void SetValue(string value)
     {
-        // Keeps only digits, '.' and '-', so "-12.5 dB" parses as -12.5; text with no such
-        // characters leaves the value unchanged.
-        var digits = new string(value.Where(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
-        if (double.TryParse(digits, out var parsed))
+        // Keeps only digits, '.', '-' and the current culture's decimal separator and minus sign,
+        // which FormattedValue writes, so "-12.5 dB" parses as -12.5, and so does "-12,5 dB" where
+        // the comma is the separator; a '.' there is no group separator and leaves the value, as
+        // does text with no such characters.
+        var format = CultureInfo.CurrentCulture.NumberFormat;
+        var digits = new string(value.Where(c => char.IsDigit(c) || c == '.' || c == '-' ||
+            format.NumberDecimalSeparator.Contains(c) || format.NegativeSign.Contains(c)).ToArray());
+        if (double.TryParse(digits, NumberStyles.Float, format, out var parsed))
         {
             // Slider coerces the parsed value into its Minimum..Maximum range.
             _owner.Value = parsed;

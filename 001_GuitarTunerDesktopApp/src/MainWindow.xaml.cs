@@ -510,7 +510,17 @@ public partial class MainWindow : Window, IAnnouncer
         {
             var input = new WasapiAudioInput(targetId);
             input.FrameAvailable += OnFrameAvailable;
-            input.Start();
+            try
+            {
+                input.Start();
+            }
+            catch
+            {
+                // A failed start still holds what it opened, and nothing else will release it.
+                input.FrameAvailable -= OnFrameAvailable;
+                input.Dispose();
+                throw;
+            }
 
             // The engine is built only after Start succeeds. If Start throws, _engine and _input
             // stay null from StopInput, and OnFrameAvailable ignores any stray frames.
@@ -600,7 +610,15 @@ public partial class MainWindow : Window, IAnnouncer
         // Pitch processing runs on the capture thread. Only the finished snapshot is marshalled,
         // because touching the controls requires the dispatcher.
         var snapshot = engine.Process(e.Samples);
-        Dispatcher.BeginInvoke(() => Render(snapshot));
+        // A render still queued when StopInput or a restart replaces the engine is dropped, so it
+        // cannot overwrite the paused status or feed cues after Silence.
+        Dispatcher.BeginInvoke(() =>
+        {
+            if (_engine == engine)
+            {
+                Render(snapshot);
+            }
+        });
     }
 
     private void Render(TunerSnapshot snapshot)

@@ -54,7 +54,10 @@ public sealed class WasapiAudioInput : IAudioInput
                 return;
             }
 
+            // The device is kept first so that Dispose releases it even if opening capture on it
+            // throws.
             var device = ResolveDevice();
+            _device = device;
             var capture = new WasapiCapture(device);
 
             // Read before recording starts so every emitted frame carries the device's native
@@ -63,7 +66,6 @@ public sealed class WasapiAudioInput : IAudioInput
             _accumulatorLength = 0;
 
             capture.DataAvailable += OnDataAvailable;
-            _device = device;
             _capture = capture;
 
             capture.StartRecording();
@@ -125,7 +127,9 @@ public sealed class WasapiAudioInput : IAudioInput
 
     private void OnDataAvailable(object? sender, WaveInEventArgs e)
     {
-        var waveFormat = _capture?.WaveFormat ?? throw new InvalidOperationException();
+        // The format comes from the sender, because Stop may already have cleared _capture while
+        // this buffer is still being delivered.
+        var waveFormat = (sender as WasapiCapture)?.WaveFormat ?? throw new InvalidOperationException();
 
         var channels = waveFormat.Channels;
         // A format with fewer than 8 bits per sample gives zero bytes per frame, and such a buffer

@@ -29,6 +29,8 @@ public sealed class AudioCueCoordinator : ISampleProvider, IDisposable
     private WasapiOut? _output;
     // Read runs on the output's thread, so these are only touched under _gate.
     private double _beepHz;
+    // The pitch of the beep now sounding, taken from _beepHz as it starts.
+    private double _soundingHz;
     private int _beepPeriod;
     private int _beepPosition;
     private int _chimePosition;
@@ -114,12 +116,17 @@ public sealed class AudioCueCoordinator : ISampleProvider, IDisposable
                 double sample = 0;
                 if (_beepHz > 0)
                 {
+                    if (_beepPosition == 0)
+                    {
+                        _soundingHz = _beepHz;
+                    }
+
                     if (_beepPosition < _beepLength)
                     {
                         // A Hann window fades each beep in and out, so it starts and stops without
                         // a click.
                         var window = 0.5 - 0.5 * Math.Cos(2 * Math.PI * _beepPosition / _beepLength);
-                        sample += window * Math.Sin(2 * Math.PI * _beepHz * _beepPosition / _sampleRate);
+                        sample += window * Math.Sin(2 * Math.PI * _soundingHz * _beepPosition / _sampleRate);
                     }
 
                     _beepPosition = (_beepPosition + 1) % _beepPeriod;

@@ -7,7 +7,7 @@ public sealed class TunerEngine
     private readonly YinPitchDetector _detector;
     private readonly NoteMapper _mapper;
     private readonly PitchStabilityTracker _stability;
-    private double _inTuneCents = 5.0;
+    private double _inTuneCents = DefaultInTuneCents;
 
     public const double DefaultInTuneCents = 5.0;
     public const double MinInTuneCents = 1.0;

@@ -5,7 +5,7 @@ namespace GuitarTunerDesktop.Core;
 /// <c>WeakSignal</c> during the attack gate; <c>NoPitch</c> when YIN rejected;
 /// <c>Unstable</c> at the confirmation-gate boundary;
 /// <c>Listening</c> when a pitch is detected and confident;
-/// <c>Locked</c> when the cents error is within <see cref="TunerProcessor.TuningToleranceCents"/>.
+/// <c>Locked</c> when the cents error is within <see cref="TunerEngine.InTuneCents"/>.
 /// </summary>
 public enum TunerState
 {

@@ -21,7 +21,7 @@ public readonly record struct PitchResult(double Frequency, double Confidence);
 /// frequency falls outside <see cref="MinFrequency"/>..<see cref="MaxFrequency"/>, or the lag is
 /// non-positive. <see cref="PitchResult.Confidence"/> = 1 − y[τ̂] ∈ [0, 1] when a pitch is returned.
 ///
-/// Buffers are sized `Array.Empty` initialized so the first detect call works without pre-allocation;
+/// The buffer starts as `Array.Empty`, so the first detect call works without pre-allocation;
 /// repeated calls reuse the same buffer (re-allocated only when buffer size changes).
 /// </summary>
 public sealed class YinPitchDetector
@@ -62,7 +62,7 @@ public sealed class YinPitchDetector
         if (_yin.Length != n) _yin = new float[n];
         var yin = _yin;
 
-        // Step 1: Difference function d(τ) = sum_{i=0..n-1} (x[i] - x[i+τ])^2, τ in [1, n).
+        // Difference function d(τ) = sum_{i=0..n-1} (x[i] - x[i+τ])^2, τ in [1, n).
         yin[0] = 1f;
         for (int tau = 1; tau < n; tau++)
         {
@@ -77,7 +77,7 @@ public sealed class YinPitchDetector
             yin[tau] = sum;
         }
 
-        // Step 1.5: CMNDF — y[τ] = d(τ) · τ / Σ_{i=1..τ} d(i).
+        // CMNDF — y[τ] = d(τ) · τ / Σ_{i=1..τ} d(i).
         float runningSum = 0f;
         for (int tau = 1; tau < n; tau++)
         {
@@ -87,7 +87,7 @@ public sealed class YinPitchDetector
             yin[tau] = (runningSum == 0f) ? 1f : (yin[tau] * tau) / runningSum;
         }
 
-        // Step 2.2: first τ where y[τ] < threshold; skip ahead while the next sample is still descending
+        // First τ where y[τ] < threshold; skip ahead while the next sample is still descending
         // (find the deeper local min on the leading edge of the dip).
         int tauEstimate = -1;
         // Starts at 2 so that ParabolicInterpolation always has a left neighbour.
@@ -102,11 +102,11 @@ public sealed class YinPitchDetector
         }
         if (tauEstimate == -1) return null;
 
-        // Step 3: parabolic interpolation around tauEstimate for sub-sample lag.
-        double better = ParabolicInterpolation(yin, tauEstimate);
+        // Parabolic interpolation around tauEstimate for sub-sample lag.
+        double refinedTau = ParabolicInterpolation(yin, tauEstimate);
 
         // Example: at 48000 Hz a lag of 109.0 gives about 440 Hz.
-        double f = _sampleRate / better;
+        double f = _sampleRate / refinedTau;
         // With defaults at 48000 Hz, lags outside roughly 32–1600 samples are rejected here.
         if (f < MinFrequency || f > MaxFrequency) return null;
 

@@ -53,9 +53,7 @@ public class AccessibleValueSlider : Slider
         (UIElementAutomationPeer.FromElement(this) as AccessibleValueSliderPeer)?.RaiseValueChanged(oldValue, newValue);
     }
 
-    private string Format(double value) => (value.ToString(ValueFormat) + " " + Unit).Trim();
-
-    internal string FormatInternal(double value) => Format(value);
+    internal string Format(double value) => (value.ToString(ValueFormat) + " " + Unit).Trim();
 }
 
 internal sealed class AccessibleValueSliderPeer : SliderAutomationPeer, IValueProvider
@@ -100,5 +98,5 @@ internal sealed class AccessibleValueSliderPeer : SliderAutomationPeer, IValuePr
     /// </summary>
     public void RaiseValueChanged(double oldValue, double newValue) =>
         RaisePropertyChangedEvent(ValuePatternIdentifiers.ValueProperty,
-            _owner.FormatInternal(oldValue), _owner.FormatInternal(newValue));
+            _owner.Format(oldValue), _owner.Format(newValue));
 }

@@ -363,10 +363,9 @@ public partial class MainWindow : Window, IAnnouncer
 
     private void SendFeedback_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-        const string edition = "Free";
         var url = $"{FeedbackBaseUrl}?product=guitar-tuner" +
                   $"&v={Uri.EscapeDataString(AppVersion())}" +
-                  $"&edition={Uri.EscapeDataString(edition.ToLowerInvariant())}" +
+                  $"&edition={Uri.EscapeDataString(Features.EditionName.ToLowerInvariant())}" +
                   $"&os={Uri.EscapeDataString(OsDescription())}";
         try
         {
@@ -708,8 +707,8 @@ public sealed class SettingsStorageService
     /// <summary>
     /// Only the free folder is used, so this build never reads or writes the paid build's settings.
     /// </summary>
-    private static readonly string Directory_ = FreeDir;
-    private static readonly string FilePath = Path.Combine(Directory_, FileName);
+    private static readonly string SettingsDirectory = FreeDir;
+    private static readonly string FilePath = Path.Combine(SettingsDirectory, FileName);
 
     private static readonly JsonSerializerOptions Options = new()
     {
@@ -729,7 +728,7 @@ public sealed class SettingsStorageService
     {
         try
         {
-            Directory.CreateDirectory(Directory_);
+            Directory.CreateDirectory(SettingsDirectory);
             File.WriteAllText(FilePath, JsonSerializer.Serialize(settings, Options));
         }
         catch

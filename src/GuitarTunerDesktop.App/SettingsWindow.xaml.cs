@@ -45,7 +45,7 @@ public partial class SettingsWindow : Window
         // by the window's own activation.
         Dispatcher.BeginInvoke(
             System.Windows.Threading.DispatcherPriority.Input,
-            (Action)(() =>
+            () =>
             {
                 var tabItem = SettingsTabs.ItemContainerGenerator.ContainerFromIndex(
                     SettingsTabs.SelectedIndex) as TabItem;
@@ -54,7 +54,7 @@ public partial class SettingsWindow : Window
                     tabItem.Focus();
                     System.Windows.Input.Keyboard.Focus(tabItem);
                 }
-            }));
+            });
     }
 
     private void LoadFromSettings(IReadOnlyList<AudioInputDeviceInfo> devices)
